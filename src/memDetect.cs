@@ -144,7 +144,9 @@ namespace memoryDetection
 					+ "/ROW[@ID='1']" 
 					+ "/STR[@ID='Max module size']").InnerText.Trim();
 				
-				//convert MB to integer value
+				//convert any GB stuff to MB, then MB to integer value
+				if (singmodsizeM.EndsWith("GB"))
+					singmodsizeM = toMB(singmodsizeM);
 				singmodsizeM = singmodsizeM.Replace("MB","").Trim();	
 				
 				//total available size = number of slots x maximum module size

@@ -65,6 +65,8 @@ namespace memoryDetection.Tests
 		// 4 GB alone must count as 4096 MB, at least the 4096 MB required, and a third
 		// Not Installed slot as free: a broken rule gives 5 or 2.
 		[InlineData("sysreco.xml", ">2048 MB<", ">Not Installed<", 0)]
+		// A max module size of 8 GB must count as 8192 MB: unconverted it gives 2 or 7.
+		[InlineData("sysreco.xml", ">8192 MB<", ">8 GB<", 0)]
 		public void firstFailingCheckGivesItsExitCode(string file, string from, string to, int expected)
 		{
 			Assert.Equal(expected, run(file, from, to));
