@@ -231,8 +231,7 @@ namespace memoryDetection
 			int numGB = int.Parse(sizeGB.Replace("GB","").Trim());
 			// For example, "4 GB" becomes 4 * 1024 = 4096, returned as "4096 MB".
 			int numMB = numGB * 1024;
-			string ret = numMB.ToString() + " MB"; 
-			return ret;
+			return numMB.ToString() + " MB";
 		}
 
 	}
